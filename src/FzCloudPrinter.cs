@@ -25,11 +25,16 @@ namespace Moonlit.FzCloudPrint
         }
         /// <summary>
         /// This must be called before any request. Otherwise the user id and key are empty strings.
+        /// A given API base URL replaces the service's address.
         /// </summary>
-        public void Init(string userId, string apiKey)
+        public void Init(string userId, string apiKey, string apiBaseUrl = null)
         {
             _userId = userId;
             _apiKey = apiKey;
+            if (apiBaseUrl != null)
+            {
+                API_BASE_URL = apiBaseUrl;
+            }
         }
 
         /// <summary>
