@@ -20,22 +20,29 @@ var builder = WebApplication.CreateBuilder(args);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var app = builder.Build();
 
-// Reads the form, and answers null when user_id or sign is wrong.
-async Task<Dictionary<string, string>> ReadSigned(HttpRequest request)
-{
-    var fields = (await request.ReadFormAsync()).ToDictionary(f => f.Key, f => f.Value.ToString());
-    if (!fields.Remove("sign", out var sign) || !fields.TryGetValue("user_id", out var id) || id != userId)
-    {
-        return null;
-    }
-    var signed = string.Concat(fields.OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value + "&"))
-        + "apikey=" + apiKey;
-    return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(signed))) == sign ? fields : null;
-}
-
 IResult Refuse(string message)
 {
     return Results.Json(new { code = 0, message });
+}
+
+// Reads the form and hands its fields, but the sign, to the answer; code 0 when user_id or sign is
+// wrong.
+Func<HttpRequest, Task<IResult>> Signed(Func<Dictionary<string, string>, IResult> answer)
+{
+    return async request =>
+    {
+        var fields = (await request.ReadFormAsync()).ToDictionary(f => f.Key, f => f.Value.ToString());
+        if (fields.Remove("sign", out var sign) && fields.TryGetValue("user_id", out var id) && id == userId)
+        {
+            var signed = string.Concat(fields.OrderBy(f => f.Key, StringComparer.Ordinal).Select(f => f.Key + "=" + f.Value + "&"))
+                + "apikey=" + apiKey;
+            if (Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(signed))) == sign)
+            {
+                return answer(fields);
+            }
+        }
+        return Refuse("user_id or sign is wrong");
+    };
 }
 
 // "yyyy-MM-dd HH:mm:ss~yyyy-MM-dd HH:mm:ss" in local time, as Unix seconds; null when empty.
@@ -57,13 +64,8 @@ bool TryParseRange(string range, out (long Begin, long End)? seconds)
     return true;
 }
 
-app.MapPost("/task/add", async (HttpRequest request) =>
+app.MapPost("/task/add", Signed(fields =>
 {
-    var fields = await ReadSigned(request);
-    if (fields == null)
-    {
-        return Refuse("user_id or sign is wrong");
-    }
     lock (tasks)
     {
         var task = new PrintTask(tasks.Count + 1, fields.GetValueOrDefault("device_number", ""),
@@ -71,15 +73,10 @@ app.MapPost("/task/add", async (HttpRequest request) =>
         tasks.Add(task);
         return Results.Json(new { code = 1, message = "ok", print_id = task.Id.ToString() });
     }
-});
+}));
 
-app.MapPost("/task/lists", async (HttpRequest request) =>
+app.MapPost("/task/lists", Signed(fields =>
 {
-    var fields = await ReadSigned(request);
-    if (fields == null)
-    {
-        return Refuse("user_id or sign is wrong");
-    }
     if (!int.TryParse(fields.GetValueOrDefault("page"), out var page) || page < 1
         || !int.TryParse(fields.GetValueOrDefault("limit"), out var limit) || limit < 1)
     {
@@ -122,18 +119,13 @@ app.MapPost("/task/lists", async (HttpRequest request) =>
         cur_count = list.Count,
         list,
     });
-});
+}));
 
-app.MapPost("/device/setAudioVolume", async (HttpRequest request) =>
+app.MapPost("/device/setAudioVolume", Signed(fields =>
 {
-    var fields = await ReadSigned(request);
-    if (fields == null)
-    {
-        return Refuse("user_id or sign is wrong");
-    }
     Console.WriteLine($"device {fields.GetValueOrDefault("device_number")}: audio volume {fields.GetValueOrDefault("audio_volume")}");
     return Results.Json(new { code = 1, message = "ok" });
-});
+}));
 
 app.Run();
 
