@@ -162,8 +162,11 @@ namespace Moonlit.FzCloudPrint
         //生成md5
         private string GetMD5Hash(string input)
         {
-            MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider();
-            byte[] data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(input));
+            byte[] data;
+            using (MD5CryptoServiceProvider md5Hasher = new MD5CryptoServiceProvider())
+            {
+                data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(input));
+            }
             // The 16 hash bytes become 32 lowercase hex characters with the dashes removed.
             return BitConverter.ToString(data).Replace("-", "").ToLower();
         }
@@ -181,15 +184,19 @@ namespace Moonlit.FzCloudPrint
             var httpClient = _httpClientFactory.CreateClient();
 
             var content = new FormUrlEncodedContent(dic);
-            HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
-
-            httpRequestMessage.Content = content;
-            var response = await httpClient.SendAsync(httpRequestMessage);
-            // The body is parsed as JSON without regard to status. An empty body can leave the
-            // result null.
-            T result = JsonConvert.DeserializeObject<T>(
-                await response.Content.ReadAsStringAsync()
-                );
+            T result;
+            using (HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url))
+            {
+                httpRequestMessage.Content = content;
+                using (var response = await httpClient.SendAsync(httpRequestMessage))
+                {
+                    // The body is parsed as JSON without regard to status. An empty body can leave the
+                    // result null.
+                    result = JsonConvert.DeserializeObject<T>(
+                        await response.Content.ReadAsStringAsync()
+                        );
+                }
+            }
             // Only Result types are checked. A code other than "1" throws with the service
             // message, and the HTTP status code is never inspected.
             if (result is Result r)
