@@ -13,7 +13,7 @@ namespace Moonlit.FzCloudPrint
     {
         private readonly IHttpClientFactory _httpClientFactory;
 
-        private string API_BASE_URL = "https://api.feizhucloud.net/";
+        private string _apiBaseUrl = "https://api.feizhucloud.net/";
 
         private string _userId = "";
         private string _apiKey = "";
@@ -33,7 +33,7 @@ namespace Moonlit.FzCloudPrint
             _apiKey = apiKey;
             if (apiBaseUrl != null)
             {
-                API_BASE_URL = apiBaseUrl;
+                _apiBaseUrl = apiBaseUrl;
             }
         }
 
@@ -180,7 +180,7 @@ namespace Moonlit.FzCloudPrint
         private async Task<T> httpPost<T>(string action, Dictionary<string, string> dic)
         {
 
-            var url = API_BASE_URL + action;
+            var url = _apiBaseUrl + action;
             var httpClient = _httpClientFactory.CreateClient();
 
             var content = new FormUrlEncodedContent(dic);
