@@ -149,14 +149,14 @@ namespace Moonlit.FzCloudPrint
             // The keys are sorted ordinally, so the signed string does not depend on insertion
             // order. Example: {user_id=u, content=c} gives "content=c&user_id=u&apikey=K".
             var sortDic = new SortedDictionary<string, string>(parameters);
-            string st = "";
-            foreach (KeyValuePair<string, string> temp in sortDic)
+            string signSource = "";
+            foreach (KeyValuePair<string, string> pair in sortDic)
             {
                 // Values go in raw, not URL-encoded. Empty values still contribute "key=&".
-                st += temp.Key + "=" + temp.Value + "&";
+                signSource += pair.Key + "=" + pair.Value + "&";
             }
-            st += "apikey=" + apikey;
-            return GetMD5Hash(st);
+            signSource += "apikey=" + apikey;
+            return GetMD5Hash(signSource);
         }
 
         //生成md5
