@@ -1,4 +1,3 @@
-using Moonlit.FzCloudPrint;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -97,10 +96,9 @@ namespace Moonlit.FzCloudPrint
             // field must be added first.
             var sign = GenerateSign(dic, _apiKey);
             dic.Add("sign", sign);
-            var result = await httpPost<TaskList>(
+            return await httpPost<TaskList>(
                  "task/lists"
                  , dic);
-            return result;
         }
 
         public async Task<PrintResult> Print(string deviceNumber, string content)
@@ -111,10 +109,9 @@ namespace Moonlit.FzCloudPrint
             dic.Add("content", content);
             var sign = GenerateSign(dic, _apiKey);
             dic.Add("sign", sign);
-            var result = await httpPost<PrintResult>(
+            return await httpPost<PrintResult>(
                  "task/add"
                  , dic);
-            return result;
         }
 
         /// <summary>
@@ -137,10 +134,9 @@ namespace Moonlit.FzCloudPrint
             dic.Add("audio_volume", audio_volume.ToString());
             var sign = GenerateSign(dic, _apiKey);
             dic.Add("sign", sign);
-            var result = await httpPost<PrintResult>(
+            return await httpPost<PrintResult>(
                  "device/setAudioVolume"
                  , dic);
-            return result;
         }
 
         //生成sign
