@@ -22,7 +22,7 @@ try
             return 0;
         case "list" when args.Length <= 3:
             var tasks = await printer.TaskList(
-                status: args.Length > 2 && args[2] != "" ? int.Parse(args[2]) : (int?)null,
+                status: args.Length > 2 && args[2] != "" ? int.Parse(args[2]) : null,
                 deviceNumber: args.Length > 1 ? args[1] : null);
             Console.WriteLine($"max_count {tasks.MaxCount}, cur_page {tasks.CurPage}, max_page {tasks.MaxPage}");
             foreach (var task in tasks.List)

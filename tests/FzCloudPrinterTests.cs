@@ -1,4 +1,3 @@
-using Moonlit.FzCloudPrint;
 using System;
 using System.Collections.Generic;
 using System.Net;
